@@ -1,0 +1,7 @@
+using System;
+
+namespace LansaTo.GameFX.PathFinding {
+  public sealed class PathNotFoundException : ApplicationException {
+    public PathNotFoundException() {}
+  }
+}
