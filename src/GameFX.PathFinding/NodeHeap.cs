@@ -79,7 +79,7 @@ namespace LansaTo.GameFX.PathFinding {
       uint i = index*2; // index of left child
       if (i > _lastIndex) {return;}
 
-      if (_heap[i] < _heap[index]) {
+      if (_heap[i] < _heap[index] || (i != _lastIndex && _heap[i + 1] < _heap[index])) {
         if (i != _lastIndex && _heap[i + 1] < _heap[i]) {
           // choose the 'smallest' (lowest f, w/ highest priority) of the two
           // children; check if this is the last index first though.

@@ -180,6 +180,7 @@ namespace LansaTo.GameFX.PathFinding {
     protected virtual void FindPath() {
       // init
       var ohSoPretty = new NodeHeap<TData>();
+      _end.Parent = null;
       ohSoPretty.Add(_start);
       while (ohSoPretty.Count > 0) {
         var curr = ohSoPretty.RemoveFirst();

@@ -92,7 +92,7 @@ namespace LansaTo.GameFX.PathFinding
 
             for (sbyte y = -1; y <= 1; y++) {
                 for (sbyte x = -1; x <= 1; x++) {
-                    if (y != 0 && x != 0 && other.X == (X + x) && other.Y == (Y + y))
+                    if ((y != 0 || x != 0) && other.X == (X + x) && other.Y == (Y + y))
                         return true;
                 }
             }
