@@ -18,12 +18,14 @@ namespace LansaTo.GameFX.Example {
 
     private static int Main(string[] args) {
       string[] rows = null;
-      try {
-        rows = File.ReadAllLines(args[0]);
+      if (args.Length == 2) {
+        try {
+          rows = File.ReadAllLines(args[0]);
+        }
+        catch (Exception) {}
       }
-      catch (Exception) {}
 
-      if (args.Length != 2 || rows == null || rows.Length == 0 || rows.Any(r => r.Length != rows[0].Length)) {
+      if (rows == null || rows.Length == 0 || rows.Any(r => r.Length != rows[0].Length)) {
         return Usage();
       }
 
