@@ -63,6 +63,9 @@ namespace LansaTo.GameFX.PathFinding {
       SwapNode(index, _lastIndex); // switch the last index with the one we need to remove
       _heap[_lastIndex--] = null; // ...and finally remove it
       SiftUp(index); // organize the heap.
+      if (index <= _lastIndex) {
+        SiftDown(index); // the moved node may also be smaller than its new parent.
+      }
     }
 
     public Node<TData> RemoveFirst() {

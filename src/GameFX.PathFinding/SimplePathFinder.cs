@@ -127,6 +127,7 @@ namespace LansaTo.GameFX.PathFinding {
         throw new InvalidOperationException("Start and/or end Node is null.");
       }
 
+      UpdateResistanceMap();
       FindPath();
 
       var curr = _end;
@@ -143,7 +144,7 @@ namespace LansaTo.GameFX.PathFinding {
         curr = parent;
       }
 
-      if (tmp.Count == 1) {
+      if (tmp.Count == 1 && _start != _end) {
         throw new PathNotFoundException();
       }
 
@@ -198,8 +199,8 @@ namespace LansaTo.GameFX.PathFinding {
     }
 
     // we can initialize/update the whole map here w/o any checks for
-    // changed tiles because this only is called by the constructor
-    // and updating the map.
+    // changed tiles because this only is called by the constructor,
+    // updating the map and a new search (the dictionary may have changed).
     protected virtual void UpdateResistanceMap() {
       var map = _map.GetCurrentMapData();
       for (uint i = 0; i < map.LongLength; i++) {

@@ -52,6 +52,10 @@ namespace LansaTo.GameFX.Tests {
       var moves = Enumerable.Range(0, path.Length + 1).Select(i => finder.GetNextMove()).ToArray();
 
       Assert.Equal(path.Reverse().Skip(1).Concat(new[] { path[0], path[0] }), moves);
+
+      finder.End = finder.Start;
+      Assert.Equal(new[] { finder.Start }, finder.GetFullPath());
+      Assert.Equal(finder.Start, finder.GetNextMove());
     }
 
     [Fact]
@@ -73,6 +77,9 @@ namespace LansaTo.GameFX.Tests {
 
       map.Reset();
       AssertWalkable(map, finder.GetFullPath(), false);
+
+      finder.ResistanceDictionary[1] = 0;
+      Assert.Equal(5, finder.GetFullPath().Length);
     }
 
     [Fact]
@@ -92,6 +99,12 @@ namespace LansaTo.GameFX.Tests {
 
       var costs = Enumerable.Range(0, 40).Select(i => heap.RemoveFirst().TotalCost).ToArray();
 
+      Assert.Equal(costs.OrderBy(c => c), costs);
+
+      // removing the 4th node moves the last one (x = 2) under a dearer parent (x = 3)
+      heap.Add(new[] { 0, 3, 1, 4, 5, 6, 2 }.Select(x => new Node<byte>(finder, root, (ushort)x, 0)));
+      heap.RemoveAt(4);
+      costs = Enumerable.Range(0, 6).Select(i => heap.RemoveFirst().TotalCost).ToArray();
       Assert.Equal(costs.OrderBy(c => c), costs);
     }
 
