@@ -32,7 +32,7 @@ namespace LansaTo.GameFX.PathFinding {
         Array.Resize(ref _heap, _heap.Length*2);
       }
       _heap[_lastIndex] = n;
-      SiftDown(_lastIndex);
+      SiftUp(_lastIndex);
     }
 
     public void Add(IEnumerable<Node<TData>> nodesToAdd) {
@@ -62,9 +62,9 @@ namespace LansaTo.GameFX.PathFinding {
 
       SwapNode(index, _lastIndex); // switch the last index with the one we need to remove
       _heap[_lastIndex--] = null; // ...and finally remove it
-      SiftUp(index); // organize the heap.
+      SiftDown(index); // organize the heap.
       if (index <= _lastIndex) {
-        SiftDown(index); // the moved node may also be smaller than its new parent.
+        SiftUp(index); // the moved node may also be smaller than its new parent.
       }
     }
 
@@ -78,7 +78,7 @@ namespace LansaTo.GameFX.PathFinding {
       return _lastIndex.ToString();
     }
 
-    private void SiftUp(uint index) {
+    private void SiftDown(uint index) {
       uint i = index*2; // index of left child
       if (i > _lastIndex) {return;}
 
@@ -91,11 +91,11 @@ namespace LansaTo.GameFX.PathFinding {
         else {
           SwapNode(i, index);
         }
-        SiftUp(i); //recursive
+        SiftDown(i); //recursive
       }
     }
 
-    private void SiftDown(uint index) {
+    private void SiftUp(uint index) {
       if (index == 1) {
         return; // this is the highest priority
       }
@@ -105,7 +105,7 @@ namespace LansaTo.GameFX.PathFinding {
       //swap w/ parent if needed.
       if (_heap[i] > _heap[index]) {
         SwapNode(i, index);
-        SiftDown(i); //another recursion
+        SiftUp(i); //another recursion
       }
     }
 
