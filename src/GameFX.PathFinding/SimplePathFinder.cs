@@ -28,8 +28,8 @@ namespace LansaTo.GameFX.PathFinding {
         UpdateResistanceMap();
       }
       else {
-        foreach (var changedMap in e.GetChangedTiles()) {
-          UpdateResistanceMap(changedMap);
+        foreach (var changedTile in e.GetChangedTiles()) {
+          UpdateResistanceMap(changedTile);
         }
       }
       _updated = true;
@@ -180,18 +180,18 @@ namespace LansaTo.GameFX.PathFinding {
 
     protected virtual void FindPath() {
       // init
-      var ohSoPretty = new NodeHeap<TData>();
+      var openList = new NodeHeap<TData>();
       _end.Parent = null;
-      ohSoPretty.Add(_start);
-      while (ohSoPretty.Count > 0) {
-        var curr = ohSoPretty.RemoveFirst();
+      openList.Add(_start);
+      while (openList.Count > 0) {
+        var curr = openList.RemoveFirst();
         if (curr == _end) {
           _end.Parent = curr.Parent;
           break;
         }
         var succ = curr.GetSuccessors();
         foreach (var t in succ) {
-          ohSoPretty.Add(t);
+          openList.Add(t);
           _olReg[TileMap<TData>.IndexOf(t.GetCoordinate(), _map.Width)] = t;
         }
       }
