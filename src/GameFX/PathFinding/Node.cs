@@ -151,10 +151,7 @@ namespace LansaTo.GameFX.PathFinding
         }
 
         public bool Equals(Node<TData> other) {
-            // Cache the result of the 'other' reference.
-            Node<TData> o = other;
-
-            return !ReferenceEquals(null, o) && (ReferenceEquals(this, o) || _coordinate == o._coordinate);
+            return !ReferenceEquals(null, other) && (ReferenceEquals(this, other) || _coordinate == other._coordinate);
         }
 
         public int CompareTo(Node<TData> other) {
